@@ -1,0 +1,264 @@
+using IIXCapLib.Base;
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
+
+namespace Plugin_RemapRGBG_02E8Xr2
+{
+    public class Plugin_RemapRGBG_02E8Xr2 : IPluginBaseBmpConverter
+    {
+        public void Begin() { }
+
+        public Bitmap BitmapConverter(Bitmap srcBmp)
+        {
+            Bitmap dstBmp = null;
+            int srcWidth, dstWidth, dstHeight;
+
+            double internalCoefficient;
+            int eachPixelByteCount = 4; // 32bpp
+            int patternTimes = 6;
+            int patternPixelWidth = 4; // Width of "RGB"-Pixels
+            // 12 --> Lowest common multiple of [B port count 2타 ( 2 + 1) * 4 = 12], and [ G port count 6타 ( 6 )]
+            int patternWidth = 12; 
+
+            /// Picture Info
+            srcWidth = srcBmp.Width;
+            // Width rounded up to a multiple of 12, e.g. 100 becomes 108, so rows are processed in
+            // whole groups. dstWidth is then 108 * 4 / 6 = 72.
+            int tmpSrcWidth = ((int)Math.Ceiling((double)srcWidth / (double)patternWidth)) * patternWidth;
+            /// Internal variable-value cal.
+            internalCoefficient = ((double)tmpSrcWidth * (double)patternPixelWidth) / patternTimes;
+            dstWidth = (int)Math.Ceiling(internalCoefficient);
+            dstHeight = srcBmp.Height;
+
+            /// Instantiate dstBmp
+            dstBmp = new Bitmap(dstWidth, dstHeight);
+
+            // Get Bitmap meta data
+            BitmapData srcData = srcBmp.LockBits(new Rectangle(0, 0, srcWidth, srcBmp.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadOnly,
+                System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+            // WriteOnly is enough because every destination byte comes from dstBytes in one copy
+            // at the end. Bytes not written in the loop stay zero.
+            BitmapData dstData = dstBmp.LockBits(new Rectangle(0, 0, dstBmp.Width, dstBmp.Height),
+                System.Drawing.Imaging.ImageLockMode.WriteOnly,
+                System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+
+            // Get bytes of the source bitmap 
+            int srcByteCount, dstByteCount;
+            // Both byte counts assume a stride of exactly width * 4, which holds for 32bpp locked
+            // data because each row is already a multiple of 4 bytes.
+            srcByteCount = srcWidth * srcBmp.Height * eachPixelByteCount;
+            dstByteCount = dstWidth * dstHeight * eachPixelByteCount;
+            byte[] srcBytes = new byte[srcByteCount];
+            byte[] dstBytes = new byte[dstByteCount];
+            Marshal.Copy(srcData.Scan0, srcBytes, 0, srcBytes.Length);
+
+            int srcBytesCount = 0;
+            int dstBytesCount = 0;
+            double eachHorizCnt = 0;
+            double modulo4Cnt = 0;
+            int switcher = 0;
+            int srcBytesLen = srcBytes.Length;
+            int dstBytesLen = dstBytes.Length;
+
+            byte pix11R = 0, pix12R = 0, pix13R = 0, pix14R = 0, pix15R = 0, pix16R = 0;
+            byte pix11B = 0, pix12B = 0, pix13B = 0, pix14B = 0, pix15B = 0, pix16B = 0;
+            byte pix21G = 0, pix22G = 0, pix23G = 0, pix24G = 0, pix25G = 0, pix26G = 0;
+
+            // One pass per six-pixel source group. The bounds checks below keep reads and writes
+            // inside the arrays at the buffer end. Values left from the previous group fill in any
+            // unread slots.
+            while (srcBytesCount < srcBytesLen) // re-sampling count coverage  = src bitmap
+            {
+                /// process source bitmap
+                if (srcBytesCount <= srcBytesLen - eachPixelByteCount)
+                {
+                    // Within the 32bpp layout, byte 2 is red, byte 1 is green and byte 0 is blue.
+                    // The pixNN names label bytes 1 and 0 as B and G instead, and the mapping
+                    // below relies on these names.
+                    pix11R = srcBytes[srcBytesCount + 2];
+                    pix11B = srcBytes[srcBytesCount + 1]; ;
+                    pix21G = srcBytes[srcBytesCount + 0];
+                }
+                if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 2)
+                {
+                    pix12R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 1]; ;
+                    pix12B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 1];
+                    pix22G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 1];
+                }
+                if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 3)
+                {
+                    pix13R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 2];
+                    pix13B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 2];
+                    pix23G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 2];
+                }
+                if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 4)
+                {
+                    pix14R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 3];
+                    pix14B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 3];
+                    pix24G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 3];
+                }
+                if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 5)
+                {
+                    pix15R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 4];
+                    pix15B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 4];
+                    pix25G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 4];
+                }
+                if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 6)
+                {
+                    pix16R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 5]; ;
+                    pix16B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 5];
+                    pix26G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 5];
+                }
+
+                /// generate dest bitmap
+                // RGB format for LCD
+                // This processing is a bit tricky, since spec. is BGRG
+
+                if (switcher % 2 == 0) // if Line number is even
+                {
+                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount)
+                    {
+                        dstBytes[dstBytesCount + 2] = pix11R;
+                        dstBytes[dstBytesCount + 1] = pix11B;
+                        dstBytes[dstBytesCount + 0] = pix22G;
+                    }
+                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 2)
+                    {
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount] = pix12B;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount] = pix13R;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount] = pix13B;
+                    }
+                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 3)
+                    {
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 2] = pix24G;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 2] = pix14B;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 2] = pix15R;
+                    }
+                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 4)
+                    {
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 3] = pix15B;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 3] = pix26G;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 3] = pix16B;
+                    }
+                }
+                else // if Line number is odd
+                {
+                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount)
+                    {
+                        dstBytes[dstBytesCount + 2] = pix21G;
+                        dstBytes[dstBytesCount + 1] = pix11B;
+                        dstBytes[dstBytesCount + 0] = pix12R; ;
+                    }
+                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 2)
+                    {
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount] = pix12B;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount] = pix23G;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount] = pix13B;
+                    }
+                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 3)
+                    {
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 2] = pix14R;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 2] = pix14B;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 2] = pix25G;
+                    }
+                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 4)
+                    {
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 3] = pix15B;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 3] = pix16R;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 3] = pix16B;
+                    }
+                }
+
+
+                
+                // Once eachHorizCnt is past the real row width, the source pointer stays put, and
+                // the padding groups reread the start of the next row without moving past it.
+                if (eachHorizCnt < srcWidth * eachPixelByteCount)
+                {
+                    // Detects the last group of the source row: true once this step would reach or
+                    // pass the real row width. When srcWidth is not a multiple of 6, only the
+                    // leftover pixels are skipped so the pointer lands on the start of the next
+                    // row, e.g. srcWidth 100 advances 24 bytes for 16 groups and then 16 bytes.
+                    if (Math.Floor(((eachHorizCnt + (eachPixelByteCount * patternTimes))) / (double)(srcWidth * eachPixelByteCount)) == 1)
+                    {
+                        if (srcWidth % patternTimes == 0)
+                        {
+                            srcBytesCount += eachPixelByteCount * patternTimes;
+                        }
+                        else
+                        {
+                            srcBytesCount += eachPixelByteCount * (srcWidth % patternTimes);
+                        }
+                    }
+                    else
+                    {
+                        srcBytesCount += eachPixelByteCount * patternTimes;
+                    }
+                }
+
+                // srcBytesCount : is PointerPosition
+                if (Math.Floor(((eachHorizCnt + (eachPixelByteCount * patternTimes))) / (double)(tmpSrcWidth * eachPixelByteCount)) == 1)
+                {
+                    eachHorizCnt = 0;
+                    switcher++;
+                }
+                else
+                {
+                    eachHorizCnt += eachPixelByteCount * patternTimes;
+                }
+
+
+                // Calc. dstBytes pointer
+
+                if (Math.Floor(((modulo4Cnt + (eachPixelByteCount * patternPixelWidth))) / (double)(dstWidth * eachPixelByteCount)) == 1)
+                {
+                    if ((dstWidth % patternPixelWidth) == 0)
+                    {
+                        dstBytesCount += eachPixelByteCount * patternPixelWidth;
+                    }
+                    else
+                    {
+                        dstBytesCount += eachPixelByteCount * (dstWidth % patternPixelWidth);
+                    }
+
+                    modulo4Cnt = 0;
+                }
+                else
+                {
+                    dstBytesCount += eachPixelByteCount * patternPixelWidth;
+                    modulo4Cnt += eachPixelByteCount * patternPixelWidth;
+                }
+            }
+
+            // Copy to bitmap
+            Marshal.Copy(dstBytes, 0, dstData.Scan0, dstBytes.Length);
+            // Unlock
+            srcBmp.UnlockBits(srcData);
+            // The bitmap is returned to the caller, who owns it afterwards. srcBmp stays with the
+            // caller.
+            dstBmp.UnlockBits(dstData);
+            return dstBmp;
+        }
+
+        public string Caption
+        {get
+            {
+                return "for RGBG-Bypass of COG driver" + Environment.NewLine 
+                    +"Remap x2/3 for RGBG (8 multiples)";
+            }
+        }
+
+        public void End(){}
+
+        public string Name
+        {
+            get
+            {
+                return "Remap RGBG: 02E8Xr2";
+            }
+        }
+    }
+}
