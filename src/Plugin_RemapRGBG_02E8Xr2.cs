@@ -182,7 +182,7 @@ namespace Plugin_RemapRGBG_02E8Xr2
                     // pass the real row width. When srcWidth is not a multiple of 6, only the
                     // leftover pixels are skipped so the pointer lands on the start of the next
                     // row, e.g. srcWidth 100 advances 24 bytes for 16 groups and then 16 bytes.
-                    if (Math.Floor(((eachHorizCnt + (eachPixelByteCount * patternTimes))) / (double)(srcWidth * eachPixelByteCount)) == 1)
+                    if (Math.Floor(((eachHorizCnt + (eachPixelByteCount * patternTimes))) / (double)(srcWidth * eachPixelByteCount)) >= 1)
                     {
                         if (srcWidth % patternTimes == 0)
                         {

@@ -67,6 +67,13 @@ namespace Tests
             // Result pixels 0..8 take sub-pixels from source pixels 0..13 only.
             for (int y = 0; y < 3; y++)
                 AssertRow(src, dst, y, 9);
+
+            // Narrower than one six-pixel group: result pixels 0..1 take source pixels 0..2 only.
+            src = MakeSource(3, 3);
+            dst = Convert(src);
+            Assert.Equal(new Size(8, 3), dst.Size);
+            for (int y = 0; y < 3; y++)
+                AssertRow(src, dst, y, 2);
         }
     }
 }
