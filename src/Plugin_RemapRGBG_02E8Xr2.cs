@@ -79,12 +79,12 @@ namespace Plugin_RemapRGBG_02E8Xr2
                     // The pixNN names label bytes 1 and 0 as B and G instead, and the mapping
                     // below relies on these names.
                     pix11R = srcBytes[srcBytesCount + 2];
-                    pix11B = srcBytes[srcBytesCount + 1]; ;
+                    pix11B = srcBytes[srcBytesCount + 1];
                     pix21G = srcBytes[srcBytesCount + 0];
                 }
                 if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 2)
                 {
-                    pix12R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 1]; ;
+                    pix12R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 1];
                     pix12B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 1];
                     pix22G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 1];
                 }
@@ -108,7 +108,7 @@ namespace Plugin_RemapRGBG_02E8Xr2
                 }
                 if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 6)
                 {
-                    pix16R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 5]; ;
+                    pix16R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 5];
                     pix16B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 5];
                     pix26G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 5];
                 }
@@ -150,7 +150,7 @@ namespace Plugin_RemapRGBG_02E8Xr2
                     {
                         dstBytes[dstBytesCount + 2] = pix21G;
                         dstBytes[dstBytesCount + 1] = pix11B;
-                        dstBytes[dstBytesCount + 0] = pix12R; ;
+                        dstBytes[dstBytesCount + 0] = pix12R;
                     }
                     if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 2)
                     {
