@@ -63,9 +63,9 @@ namespace Plugin_RemapRGBG_02E8Xr2
             int srcBytesLen = srcBytes.Length;
             int dstBytesLen = dstBytes.Length;
 
-            byte pix11R = 0, pix12R = 0, pix13R = 0, pix14R = 0, pix15R = 0, pix16R = 0;
-            byte pix11B = 0, pix12B = 0, pix13B = 0, pix14B = 0, pix15B = 0, pix16B = 0;
-            byte pix21G = 0, pix22G = 0, pix23G = 0, pix24G = 0, pix25G = 0, pix26G = 0;
+            byte pix1R = 0, pix2R = 0, pix3R = 0, pix4R = 0, pix5R = 0, pix6R = 0;
+            byte pix1G = 0, pix2G = 0, pix3G = 0, pix4G = 0, pix5G = 0, pix6G = 0;
+            byte pix1B = 0, pix2B = 0, pix3B = 0, pix4B = 0, pix5B = 0, pix6B = 0;
 
             // One pass per six-pixel source group. The bounds checks below keep reads and writes
             // inside the arrays at the buffer end. Values left from the previous group fill in any
@@ -76,41 +76,39 @@ namespace Plugin_RemapRGBG_02E8Xr2
                 if (srcBytesCount <= srcBytesLen - eachPixelByteCount)
                 {
                     // Within the 32bpp layout, byte 2 is red, byte 1 is green and byte 0 is blue.
-                    // The pixNN names label bytes 1 and 0 as B and G instead, and the mapping
-                    // below relies on these names.
-                    pix11R = srcBytes[srcBytesCount + 2];
-                    pix11B = srcBytes[srcBytesCount + 1];
-                    pix21G = srcBytes[srcBytesCount + 0];
+                    pix1R = srcBytes[srcBytesCount + 2];
+                    pix1G = srcBytes[srcBytesCount + 1];
+                    pix1B = srcBytes[srcBytesCount + 0];
                 }
                 if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 2)
                 {
-                    pix12R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 1];
-                    pix12B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 1];
-                    pix22G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 1];
+                    pix2R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 1];
+                    pix2G = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 1];
+                    pix2B = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 1];
                 }
                 if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 3)
                 {
-                    pix13R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 2];
-                    pix13B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 2];
-                    pix23G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 2];
+                    pix3R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 2];
+                    pix3G = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 2];
+                    pix3B = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 2];
                 }
                 if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 4)
                 {
-                    pix14R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 3];
-                    pix14B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 3];
-                    pix24G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 3];
+                    pix4R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 3];
+                    pix4G = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 3];
+                    pix4B = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 3];
                 }
                 if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 5)
                 {
-                    pix15R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 4];
-                    pix15B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 4];
-                    pix25G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 4];
+                    pix5R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 4];
+                    pix5G = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 4];
+                    pix5B = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 4];
                 }
                 if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 6)
                 {
-                    pix16R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 5];
-                    pix16B = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 5];
-                    pix26G = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 5];
+                    pix6R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 5];
+                    pix6G = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 5];
+                    pix6B = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 5];
                 }
 
                 /// generate dest bitmap
@@ -121,54 +119,54 @@ namespace Plugin_RemapRGBG_02E8Xr2
                 {
                     if (dstBytesCount <= dstBytesLen - eachPixelByteCount)
                     {
-                        dstBytes[dstBytesCount + 2] = pix11R;
-                        dstBytes[dstBytesCount + 1] = pix11B;
-                        dstBytes[dstBytesCount + 0] = pix22G;
+                        dstBytes[dstBytesCount + 2] = pix1R;
+                        dstBytes[dstBytesCount + 1] = pix1G;
+                        dstBytes[dstBytesCount + 0] = pix2B;
                     }
                     if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 2)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount] = pix12B;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount] = pix13R;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount] = pix13B;
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount] = pix2G;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount] = pix3R;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount] = pix3G;
                     }
                     if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 3)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 2] = pix24G;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 2] = pix14B;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 2] = pix15R;
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 2] = pix4B;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 2] = pix4G;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 2] = pix5R;
                     }
                     if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 4)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 3] = pix15B;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 3] = pix26G;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 3] = pix16B;
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 3] = pix5G;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 3] = pix6B;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 3] = pix6G;
                     }
                 }
                 else // if Line number is odd
                 {
                     if (dstBytesCount <= dstBytesLen - eachPixelByteCount)
                     {
-                        dstBytes[dstBytesCount + 2] = pix21G;
-                        dstBytes[dstBytesCount + 1] = pix11B;
-                        dstBytes[dstBytesCount + 0] = pix12R;
+                        dstBytes[dstBytesCount + 2] = pix1B;
+                        dstBytes[dstBytesCount + 1] = pix1G;
+                        dstBytes[dstBytesCount + 0] = pix2R;
                     }
                     if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 2)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount] = pix12B;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount] = pix23G;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount] = pix13B;
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount] = pix2G;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount] = pix3B;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount] = pix3G;
                     }
                     if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 3)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 2] = pix14R;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 2] = pix14B;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 2] = pix25G;
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 2] = pix4R;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 2] = pix4G;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 2] = pix5B;
                     }
                     if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 4)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 3] = pix15B;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 3] = pix16R;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 3] = pix16B;
+                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 3] = pix5G;
+                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 3] = pix6R;
+                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 3] = pix6G;
                     }
                 }
 
