@@ -26,9 +26,9 @@ namespace Plugin_RemapRGBG_02E8Xr2
             srcWidth = srcBmp.Width;
             // Width rounded up to a multiple of 12, e.g. 100 becomes 108, so rows are processed in
             // whole groups. dstWidth is then 108 * 4 / 6 = 72.
-            int tmpSrcWidth = ((int)Math.Ceiling((double)srcWidth / (double)patternWidth)) * patternWidth;
+            int tmpSrcWidth = ((int)Math.Ceiling((double)srcWidth / patternWidth)) * patternWidth;
             /// Internal variable-value cal.
-            internalCoefficient = ((double)tmpSrcWidth * (double)patternPixelWidth) / patternTimes;
+            internalCoefficient = ((double)tmpSrcWidth * patternPixelWidth) / patternTimes;
             dstWidth = (int)Math.Ceiling(internalCoefficient);
             dstHeight = srcBmp.Height;
 
@@ -180,7 +180,7 @@ namespace Plugin_RemapRGBG_02E8Xr2
                     // pass the real row width. When srcWidth is not a multiple of 6, only the
                     // leftover pixels are skipped so the pointer lands on the start of the next
                     // row, e.g. srcWidth 100 advances 24 bytes for 16 groups and then 16 bytes.
-                    if (Math.Floor(((eachHorizCnt + (eachPixelByteCount * patternTimes))) / (double)(srcWidth * eachPixelByteCount)) >= 1)
+                    if (Math.Floor((eachHorizCnt + eachPixelByteCount * patternTimes) / (srcWidth * eachPixelByteCount)) >= 1)
                     {
                         if (srcWidth % patternTimes == 0)
                         {
@@ -198,7 +198,7 @@ namespace Plugin_RemapRGBG_02E8Xr2
                 }
 
                 // srcBytesCount : is PointerPosition
-                if (Math.Floor(((eachHorizCnt + (eachPixelByteCount * patternTimes))) / (double)(tmpSrcWidth * eachPixelByteCount)) == 1)
+                if (Math.Floor((eachHorizCnt + eachPixelByteCount * patternTimes) / (tmpSrcWidth * eachPixelByteCount)) == 1)
                 {
                     eachHorizCnt = 0;
                     switcher++;
@@ -211,7 +211,7 @@ namespace Plugin_RemapRGBG_02E8Xr2
 
                 // Calc. dstBytes pointer
 
-                if (Math.Floor(((modulo4Cnt + (eachPixelByteCount * patternPixelWidth))) / (double)(dstWidth * eachPixelByteCount)) == 1)
+                if (Math.Floor((modulo4Cnt + eachPixelByteCount * patternPixelWidth) / (dstWidth * eachPixelByteCount)) == 1)
                 {
                     if ((dstWidth % patternPixelWidth) == 0)
                     {
