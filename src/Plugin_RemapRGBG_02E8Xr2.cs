@@ -55,8 +55,8 @@ namespace Plugin_RemapRGBG_02E8Xr2
             byte[] dstBytes = new byte[dstByteCount];
             Marshal.Copy(srcData.Scan0, srcBytes, 0, srcBytes.Length);
 
-            int srcBytesCount = 0;
-            int dstBytesCount = 0;
+            int srcBytesPosition = 0;
+            int dstBytesPosition = 0;
             double eachHorizCnt = 0;
             double modulo4Cnt = 0;
             int switcher = 0;
@@ -70,45 +70,45 @@ namespace Plugin_RemapRGBG_02E8Xr2
             // One pass per six-pixel source group. The bounds checks below keep reads and writes
             // inside the arrays at the buffer end. Values left from the previous group fill in any
             // unread slots.
-            while (srcBytesCount < srcBytesLen) // re-sampling count coverage  = src bitmap
+            while (srcBytesPosition < srcBytesLen) // re-sampling count coverage  = src bitmap
             {
                 /// process source bitmap
-                if (srcBytesCount <= srcBytesLen - eachPixelByteCount)
+                if (srcBytesPosition <= srcBytesLen - eachPixelByteCount)
                 {
                     // Within the 32bpp layout, byte 2 is red, byte 1 is green and byte 0 is blue.
-                    pix1R = srcBytes[srcBytesCount + 2];
-                    pix1G = srcBytes[srcBytesCount + 1];
-                    pix1B = srcBytes[srcBytesCount + 0];
+                    pix1R = srcBytes[srcBytesPosition + 2];
+                    pix1G = srcBytes[srcBytesPosition + 1];
+                    pix1B = srcBytes[srcBytesPosition + 0];
                 }
-                if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 2)
+                if (srcBytesPosition <= srcBytesLen - eachPixelByteCount * 2)
                 {
-                    pix2R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 1];
-                    pix2G = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 1];
-                    pix2B = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 1];
+                    pix2R = srcBytes[srcBytesPosition + 2 + eachPixelByteCount * 1];
+                    pix2G = srcBytes[srcBytesPosition + 1 + eachPixelByteCount * 1];
+                    pix2B = srcBytes[srcBytesPosition + 0 + eachPixelByteCount * 1];
                 }
-                if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 3)
+                if (srcBytesPosition <= srcBytesLen - eachPixelByteCount * 3)
                 {
-                    pix3R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 2];
-                    pix3G = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 2];
-                    pix3B = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 2];
+                    pix3R = srcBytes[srcBytesPosition + 2 + eachPixelByteCount * 2];
+                    pix3G = srcBytes[srcBytesPosition + 1 + eachPixelByteCount * 2];
+                    pix3B = srcBytes[srcBytesPosition + 0 + eachPixelByteCount * 2];
                 }
-                if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 4)
+                if (srcBytesPosition <= srcBytesLen - eachPixelByteCount * 4)
                 {
-                    pix4R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 3];
-                    pix4G = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 3];
-                    pix4B = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 3];
+                    pix4R = srcBytes[srcBytesPosition + 2 + eachPixelByteCount * 3];
+                    pix4G = srcBytes[srcBytesPosition + 1 + eachPixelByteCount * 3];
+                    pix4B = srcBytes[srcBytesPosition + 0 + eachPixelByteCount * 3];
                 }
-                if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 5)
+                if (srcBytesPosition <= srcBytesLen - eachPixelByteCount * 5)
                 {
-                    pix5R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 4];
-                    pix5G = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 4];
-                    pix5B = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 4];
+                    pix5R = srcBytes[srcBytesPosition + 2 + eachPixelByteCount * 4];
+                    pix5G = srcBytes[srcBytesPosition + 1 + eachPixelByteCount * 4];
+                    pix5B = srcBytes[srcBytesPosition + 0 + eachPixelByteCount * 4];
                 }
-                if (srcBytesCount <= srcBytesLen - eachPixelByteCount * 6)
+                if (srcBytesPosition <= srcBytesLen - eachPixelByteCount * 6)
                 {
-                    pix6R = srcBytes[srcBytesCount + 2 + eachPixelByteCount * 5];
-                    pix6G = srcBytes[srcBytesCount + 1 + eachPixelByteCount * 5];
-                    pix6B = srcBytes[srcBytesCount + 0 + eachPixelByteCount * 5];
+                    pix6R = srcBytes[srcBytesPosition + 2 + eachPixelByteCount * 5];
+                    pix6G = srcBytes[srcBytesPosition + 1 + eachPixelByteCount * 5];
+                    pix6B = srcBytes[srcBytesPosition + 0 + eachPixelByteCount * 5];
                 }
 
                 /// generate dest bitmap
@@ -117,56 +117,56 @@ namespace Plugin_RemapRGBG_02E8Xr2
 
                 if (switcher % 2 == 0) // if Line number is even
                 {
-                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount)
+                    if (dstBytesPosition <= dstBytesLen - eachPixelByteCount)
                     {
-                        dstBytes[dstBytesCount + 2] = pix1R;
-                        dstBytes[dstBytesCount + 1] = pix1G;
-                        dstBytes[dstBytesCount + 0] = pix2B;
+                        dstBytes[dstBytesPosition + 2] = pix1R;
+                        dstBytes[dstBytesPosition + 1] = pix1G;
+                        dstBytes[dstBytesPosition + 0] = pix2B;
                     }
-                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 2)
+                    if (dstBytesPosition <= dstBytesLen - eachPixelByteCount * 2)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount] = pix2G;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount] = pix3R;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount] = pix3G;
+                        dstBytes[dstBytesPosition + 2 + eachPixelByteCount] = pix2G;
+                        dstBytes[dstBytesPosition + 1 + eachPixelByteCount] = pix3R;
+                        dstBytes[dstBytesPosition + 0 + eachPixelByteCount] = pix3G;
                     }
-                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 3)
+                    if (dstBytesPosition <= dstBytesLen - eachPixelByteCount * 3)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 2] = pix4B;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 2] = pix4G;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 2] = pix5R;
+                        dstBytes[dstBytesPosition + 2 + eachPixelByteCount * 2] = pix4B;
+                        dstBytes[dstBytesPosition + 1 + eachPixelByteCount * 2] = pix4G;
+                        dstBytes[dstBytesPosition + 0 + eachPixelByteCount * 2] = pix5R;
                     }
-                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 4)
+                    if (dstBytesPosition <= dstBytesLen - eachPixelByteCount * 4)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 3] = pix5G;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 3] = pix6B;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 3] = pix6G;
+                        dstBytes[dstBytesPosition + 2 + eachPixelByteCount * 3] = pix5G;
+                        dstBytes[dstBytesPosition + 1 + eachPixelByteCount * 3] = pix6B;
+                        dstBytes[dstBytesPosition + 0 + eachPixelByteCount * 3] = pix6G;
                     }
                 }
                 else // if Line number is odd
                 {
-                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount)
+                    if (dstBytesPosition <= dstBytesLen - eachPixelByteCount)
                     {
-                        dstBytes[dstBytesCount + 2] = pix1B;
-                        dstBytes[dstBytesCount + 1] = pix1G;
-                        dstBytes[dstBytesCount + 0] = pix2R;
+                        dstBytes[dstBytesPosition + 2] = pix1B;
+                        dstBytes[dstBytesPosition + 1] = pix1G;
+                        dstBytes[dstBytesPosition + 0] = pix2R;
                     }
-                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 2)
+                    if (dstBytesPosition <= dstBytesLen - eachPixelByteCount * 2)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount] = pix2G;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount] = pix3B;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount] = pix3G;
+                        dstBytes[dstBytesPosition + 2 + eachPixelByteCount] = pix2G;
+                        dstBytes[dstBytesPosition + 1 + eachPixelByteCount] = pix3B;
+                        dstBytes[dstBytesPosition + 0 + eachPixelByteCount] = pix3G;
                     }
-                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 3)
+                    if (dstBytesPosition <= dstBytesLen - eachPixelByteCount * 3)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 2] = pix4R;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 2] = pix4G;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 2] = pix5B;
+                        dstBytes[dstBytesPosition + 2 + eachPixelByteCount * 2] = pix4R;
+                        dstBytes[dstBytesPosition + 1 + eachPixelByteCount * 2] = pix4G;
+                        dstBytes[dstBytesPosition + 0 + eachPixelByteCount * 2] = pix5B;
                     }
-                    if (dstBytesCount <= dstBytesLen - eachPixelByteCount * 4)
+                    if (dstBytesPosition <= dstBytesLen - eachPixelByteCount * 4)
                     {
-                        dstBytes[dstBytesCount + 2 + eachPixelByteCount * 3] = pix5G;
-                        dstBytes[dstBytesCount + 1 + eachPixelByteCount * 3] = pix6R;
-                        dstBytes[dstBytesCount + 0 + eachPixelByteCount * 3] = pix6G;
+                        dstBytes[dstBytesPosition + 2 + eachPixelByteCount * 3] = pix5G;
+                        dstBytes[dstBytesPosition + 1 + eachPixelByteCount * 3] = pix6R;
+                        dstBytes[dstBytesPosition + 0 + eachPixelByteCount * 3] = pix6G;
                     }
                 }
 
@@ -184,20 +184,19 @@ namespace Plugin_RemapRGBG_02E8Xr2
                     {
                         if (srcWidth % patternTimes == 0)
                         {
-                            srcBytesCount += eachPixelByteCount * patternTimes;
+                            srcBytesPosition += eachPixelByteCount * patternTimes;
                         }
                         else
                         {
-                            srcBytesCount += eachPixelByteCount * (srcWidth % patternTimes);
+                            srcBytesPosition += eachPixelByteCount * (srcWidth % patternTimes);
                         }
                     }
                     else
                     {
-                        srcBytesCount += eachPixelByteCount * patternTimes;
+                        srcBytesPosition += eachPixelByteCount * patternTimes;
                     }
                 }
 
-                // srcBytesCount : is PointerPosition
                 if (Math.Floor((eachHorizCnt + eachPixelByteCount * patternTimes) / (tmpSrcWidth * eachPixelByteCount)) == 1)
                 {
                     eachHorizCnt = 0;
@@ -215,18 +214,18 @@ namespace Plugin_RemapRGBG_02E8Xr2
                 {
                     if ((dstWidth % patternPixelWidth) == 0)
                     {
-                        dstBytesCount += eachPixelByteCount * patternPixelWidth;
+                        dstBytesPosition += eachPixelByteCount * patternPixelWidth;
                     }
                     else
                     {
-                        dstBytesCount += eachPixelByteCount * (dstWidth % patternPixelWidth);
+                        dstBytesPosition += eachPixelByteCount * (dstWidth % patternPixelWidth);
                     }
 
                     modulo4Cnt = 0;
                 }
                 else
                 {
-                    dstBytesCount += eachPixelByteCount * patternPixelWidth;
+                    dstBytesPosition += eachPixelByteCount * patternPixelWidth;
                     modulo4Cnt += eachPixelByteCount * patternPixelWidth;
                 }
             }
